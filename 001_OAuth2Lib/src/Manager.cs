@@ -499,7 +499,7 @@ namespace OAuth2Lib
                             // Dictionary.Add throws if ClientId is already present; an expired
                             // entry is removed in GetAccessToken before a new login.
                             var expiresIn = accessToken.expires_in;
-                            var dSec=Convert.ToDouble(expiresIn);
+                            double dSec=Convert.ToDouble(expiresIn);
 
                             var expTs = DateTime.Now.AddSeconds(dSec);
                             var tk = (_accessToken,expTs);

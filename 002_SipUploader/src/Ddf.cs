@@ -229,14 +229,14 @@ namespace SipUploader
                 y = (int)m_fncY.Map(lvl);
                 stf.Alignment = System.Drawing.StringAlignment.Far;
                 stf.LineAlignment = System.Drawing.StringAlignment.Center;
-                m_grp.DrawString(lvl.ToString(), f, System.Drawing.Brushes.Black, new System.Drawing.Rectangle((int)(x - 52), (int)(y - 10), (int)x, 24), stf);
+                m_grp.DrawString(lvl.ToString(), f, System.Drawing.Brushes.Black, new System.Drawing.Rectangle((int)(x - 52), (int)(y - 10), 52, 24), stf);
                 lvl += lvlStep;
             }
             stf.Alignment = System.Drawing.StringAlignment.Center;
             stf.LineAlignment = System.Drawing.StringAlignment.Near;
             // The x used here is still the left axis position from the label loop, so the title
             // sits above the top of the vertical axis.
-            m_grp.DrawString("沈下量(m)", f2, System.Drawing.Brushes.Black, new System.Drawing.Rectangle((int)(x - 50), (int)m_fncY.Map(maxlvl) - 20, x + 50, 20), stf);
+            m_grp.DrawString("沈下量(m)", f2, System.Drawing.Brushes.Black, new System.Drawing.Rectangle((int)(x - 50), (int)m_fncY.Map(maxlvl) - 20, 100, 20), stf);
             pen.Dispose();
             f.Dispose();
         }
