@@ -8,41 +8,47 @@ using Xunit;
 
 namespace SipUploader.Tests
 {
-    // Starts the stand-in OAuth2 server (stubs/OAuthServer) with a token lifetime of 3 seconds.
+    // Starts the stand-in OAuth2 server (stubs/OAuthServer) with a token lifetime of 3 seconds on port
+    // 8010, and a second one on port 8011 whose redirect after the confirm goes to a port where nothing
+    // listens.
     public class StandInServer : IDisposable
     {
         public const string Url = "http://127.0.0.1:8010";
-        private readonly Process m_process;
+        private readonly Process m_process = Start("Port=8010 ExpiresIn=3");
+        private readonly Process m_noRedirect = Start("Port=8011 RedirectUri=http://127.0.0.1:8081/");
 
-        public StandInServer()
+        private static Process Start(string args)
         {
             var exe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "OAuthServer.exe");
-            var args = "Port=8010 ExpiresIn=3";
             var onMono = Type.GetType("Mono.Runtime") != null;
-            m_process = Process.Start(new ProcessStartInfo(onMono ? "mono" : exe, onMono ? $"\"{exe}\" {args}" : args)
+            var process = Process.Start(new ProcessStartInfo(onMono ? "mono" : exe, onMono ? $"\"{exe}\" {args}" : args)
             {
                 UseShellExecute = false,
                 RedirectStandardOutput = true
             });
-            m_process.StandardOutput.ReadLine();
-            m_process.StandardOutput.ReadToEndAsync();
+            process.StandardOutput.ReadLine();
+            process.StandardOutput.ReadToEndAsync();
+            return process;
         }
 
         public void Dispose()
         {
-            m_process.Kill();
-            m_process.Dispose();
+            foreach (var process in new[] { m_process, m_noRedirect })
+            {
+                process.Kill();
+                process.Dispose();
+            }
         }
     }
 
     public class LoginTests : IClassFixture<StandInServer>
     {
-        private static Manager NewManager(bool useCache)
+        private static Manager NewManager(bool useCache, string url = StandInServer.Url)
         {
             return new Manager
             {
-                OAuthHost = "127.0.0.1:8010",
-                OAuthSvrUrl = StandInServer.Url,
+                OAuthHost = new Uri(url).Authority,
+                OAuthSvrUrl = url,
                 ClientId = "sipuploader",
                 SecretId = "sipuploader-secret",
                 UseCache = useCache
@@ -55,6 +61,16 @@ namespace SipUploader.Tests
             var (stat, token) = await NewManager(false).GetAccessToken("user1", "pass1");
             Assert.Equal(Manager.AuthResultStat.Ok, stat);
             Assert.Matches("^[0-9a-f]{32}$", token);
+        }
+
+        [Fact]
+        public async Task LoginWorksAfterALoginWhoseRedirectNeverCame()
+        {
+            var (failed, _) = await NewManager(false, "http://127.0.0.1:8011").GetAccessToken("user1", "pass1");
+            Assert.Equal(Manager.AuthResultStat.Fail, failed);
+            var (stat, token) = await NewManager(false).GetAccessToken("user1", "pass1");
+            Assert.Equal(Manager.AuthResultStat.Ok, stat);
+            Assert.NotEqual("", token);
         }
 
         [Fact]
@@ -72,6 +88,8 @@ namespace SipUploader.Tests
         {
             var manager = NewManager(true);
             var (_, first) = await manager.GetAccessToken("user1", "pass1");
+            var (other, _) = await manager.GetAccessToken("yamada", "wrong");
+            Assert.Equal(Manager.AuthResultStat.UnAuthorized, other);
             var (stat, cached) = await manager.GetAccessToken("user1", "pass1");
             Assert.Equal(Manager.AuthResultStat.Ok, stat);
             Assert.Equal(first, cached);

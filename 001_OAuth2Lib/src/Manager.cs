@@ -21,11 +21,11 @@ namespace OAuth2Lib
         private Dictionary<string,(string,DateTime)> _tokenReserveDict = new Dictionary<string, (string,DateTime)>();
 
         private string _grantCode = "";
+        private string _cacheKey = "";
         private string _state = "";
 
         /// <summary>
-        /// 16 random bytes become 32 lowercase hex characters. The redirect check relies on them
-        /// being lowercase.
+        /// 16 random bytes become 32 lowercase hex characters.
         /// </summary>
         private static string CreateState()
         {
@@ -117,13 +117,17 @@ namespace OAuth2Lib
         public async Task<(AuthResultStat, string)> GetAccessToken(string loginId,string loginPw)
         {
             ErrorMessage = "";
+            using (var sha = SHA256.Create())
+            {
+                _cacheKey = ClientId + "\n" + loginId + "\n" + Convert.ToBase64String(sha.ComputeHash(Encoding.UTF8.GetBytes(loginPw ?? "")));
+            }
             if (_useCache)
             {
                 if (_tokenReserveDict.Any())
                 {
-                     // The cache is keyed only by ClientId, so different users of the same client
-                     // share one cached token.
-                     if (_tokenReserveDict.TryGetValue(ClientId, out var tokenValue))
+                     // The cache is keyed by ClientId, login ID and a hash of the password, so a token
+                     // is reused only for the same credentials.
+                     if (_tokenReserveDict.TryGetValue(_cacheKey, out var tokenValue))
                      {
                          // A token is used only while the current local time is before its stored
                          // expiry.
@@ -132,7 +136,7 @@ namespace OAuth2Lib
                              return (AuthResultStat.Ok, tokenValue.Item1);
                          }
                          
-                         _tokenReserveDict.Remove(ClientId);
+                         _tokenReserveDict.Remove(_cacheKey);
                      }
                 }
             }
@@ -378,16 +382,17 @@ namespace OAuth2Lib
 
             var redText = "";
             var acsTokenJson = "";
+            var server = new TcpListener(IPAddress.Loopback, 8080);
             // ReSharper disable once CatchAllClause
             try
             {
+                _accessToken = "";
                 // The listener on loopback port 8080 receives the redirect that follows the
                 // confirm POST below. It must be listening before that POST is sent, and it serves
-                // exactly one connection.
+                // exactly one connection. It is stopped when this method returns, whether or not
+                // the redirect arrived.
                 var tcpTask = Task.Run(() =>
                 {
-                    var server = new TcpListener(IPAddress.Loopback, 8080);
-                    
                     server.Start();
 
                     // Only the first connection is read. AcceptTcpClient blocks this task until a
@@ -416,28 +421,25 @@ namespace OAuth2Lib
 
                         // Splitting the request line "GET /path?query HTTP/1.1" on spaces makes
                         // element 1 the request target. An empty request makes this index throw,
-                        // and the catch below returns false.
+                        // which closes the connection, and the catch below returns false.
                         var redSpritVal = redText.Split(new []{" "},StringSplitOptions.RemoveEmptyEntries);
-                        var spritVal = redSpritVal[1].ToLower();
-                        const string fndStr = "&code=";
-                        var num = spritVal.IndexOf(fndStr, StringComparison.Ordinal);
+                        var spritVal = redSpritVal[1];
                         var qPos = spritVal.IndexOf('?');
                         var query = qPos >= 0 ? spritVal.Substring(qPos + 1) : "";
                         var stateVal = query.Split('&')
                             .Where(p => p.StartsWith("state=", StringComparison.Ordinal))
                             .Select(p => p.Substring("state=".Length))
                             .FirstOrDefault();
-                        // The state is compared after lowercasing; this matches because
-                        // CreateState emits only lowercase hex. The code must not be the first
-                        // parameter, since only "&code=" is searched and the match index must be
-                        // above zero.
-                        if (num > 0 && !string.IsNullOrEmpty(_state)
+                        // The code and the state are read by name, in any order and with their
+                        // case kept. For "/cb?code=Xy-z&state=ab12", the code is "Xy-z".
+                        var codeVal = query.Split('&')
+                            .Where(p => p.StartsWith("code=", StringComparison.Ordinal))
+                            .Select(p => Uri.UnescapeDataString(p.Substring("code=".Length)))
+                            .FirstOrDefault();
+                        if (!string.IsNullOrEmpty(codeVal) && !string.IsNullOrEmpty(_state)
                                     && string.Equals(stateVal, _state, StringComparison.Ordinal))
                         {
-                            // Everything after "&code=" is taken as the code, so it must be the
-                            // last parameter. For "/cb?state=ab12&code=xyz", the code is "xyz". It
-                            // is stored lowercased.
-                            _grantCode = spritVal.Substring(num+fndStr.Length);
+                            _grantCode = codeVal;
                             targetUrl.Clear();
                             targetUrl.Append(_oAuthSvrUrl);
                             targetUrl.Append("/oauth2/access_token");
@@ -488,7 +490,7 @@ namespace OAuth2Lib
                 }).ContinueWith(r =>
                 {
                     _accessToken = "";
-                    if (r.IsCompleted)
+                    if (!string.IsNullOrWhiteSpace(acsTokenJson))
                     {
                         var accessToken = DynamicJson.Parse(acsTokenJson);
                         _accessToken = accessToken.access_token;
@@ -496,14 +498,14 @@ namespace OAuth2Lib
                         {
                             // The expiry is the local time now plus expires_in seconds. For
                             // example, expires_in 3600 gives an entry valid for one hour.
-                            // Dictionary.Add throws if ClientId is already present; an expired
+                            // Dictionary.Add throws if the key is already present; an expired
                             // entry is removed in GetAccessToken before a new login.
                             var expiresIn = accessToken.expires_in;
                             double dSec=Convert.ToDouble(expiresIn);
 
                             var expTs = DateTime.Now.AddSeconds(dSec);
                             var tk = (_accessToken,expTs);
-                            _tokenReserveDict.Add( ClientId,tk);
+                            _tokenReserveDict.Add( _cacheKey,tk);
                         }
                     }
                 });
@@ -553,6 +555,10 @@ namespace OAuth2Lib
             catch (Exception )
             {
                 return false;
+            }
+            finally
+            {
+                server.Stop();
             }
             return true;
         }

@@ -239,6 +239,8 @@ namespace SipUploader
             m_grp.DrawString("沈下量(m)", f2, System.Drawing.Brushes.Black, new System.Drawing.Rectangle((int)(x - 50), (int)m_fncY.Map(maxlvl) - 20, 100, 20), stf);
             pen.Dispose();
             f.Dispose();
+            f2.Dispose();
+            stf.Dispose();
         }
 
         //グラフ本体描画 galStepは横軸刻みgal

@@ -1,7 +1,8 @@
 // Stand-in for the OAuth2 sign-in service that OAuth2Lib.Manager logs in to: a small HttpListener
 // server on 127.0.0.1, for trying and testing the login here. It makes the checks that Manager's
 // requests must pass (client, CSRF cookie, user, session, single-use code, secret) and issues random
-// codes and tokens. Its client, users and token lifetime come from App.config or Key=value arguments.
+// codes (mixed case, given before state in the redirect) and tokens. Its client, users and token
+// lifetime come from App.config or Key=value arguments.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -118,9 +119,9 @@ namespace OAuthServer
                 }
                 else
                 {
-                    var code = RandomHex();
+                    var code = RandomCode();
                     s_codes[code] = new Session { User = session.User, ClientId = session.ClientId };
-                    Redirect(resp, req, $"{s_settings["RedirectUri"]}?state={session.State}&code={code}");
+                    Redirect(resp, req, $"{s_settings["RedirectUri"]}?code={code}&state={session.State}");
                 }
             }
             else if (req.HttpMethod == "POST" && path == "/oauth2/access_token")
@@ -198,6 +199,17 @@ namespace OAuthServer
                 rng.GetBytes(bytes);
             }
             return BitConverter.ToString(bytes).Replace("-", "").ToLowerInvariant();
+        }
+
+        // Codes use the URL-safe Base64 alphabet, upper and lower case.
+        private static string RandomCode()
+        {
+            var bytes = new byte[18];
+            using (var rng = RandomNumberGenerator.Create())
+            {
+                rng.GetBytes(bytes);
+            }
+            return Convert.ToBase64String(bytes).Replace('+', '-').Replace('/', '_');
         }
     }
 }
