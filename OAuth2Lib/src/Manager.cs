@@ -14,7 +14,7 @@ namespace OAuth2Lib
 {
     public class Manager
     {
-        private string _oAuthhost = "";
+        private string _oAuthHost = "";
         private string _oAuthSvrUrl = "";
         private string _accessToken;
         private bool _useCache;
@@ -39,8 +39,8 @@ namespace OAuth2Lib
 
         public string OAuthHost
         {
-            set=>_oAuthhost = value;
-            get => _oAuthhost;
+            set=>_oAuthHost = value;
+            get => _oAuthHost;
         }
 
         public string OAuthSvrUrl
@@ -89,17 +89,17 @@ namespace OAuth2Lib
         {
             var targetUri = new Uri(cookieUrl);
             IEnumerable<Cookie> responseCookies = handler.CookieContainer.GetCookies(targetUri).Cast<Cookie>();
-            var csrfToken = string.Empty;
+            var value = string.Empty;
             foreach (var cookie in responseCookies)
             {
                 if (cookie.Name.ToLower() == targetName)
                 {
-                    csrfToken = cookie.Value;
+                    value = cookie.Value;
                     break;
                 }
             }
 
-            return csrfToken;
+            return value;
         }
         
         public enum AuthResultStat{
@@ -159,7 +159,7 @@ namespace OAuth2Lib
                     client.DefaultRequestHeaders.Add("User-Agent", "Mozilla/5.0 (Windows NT 10.0; WOW64; Trident/7.0; rv:11.0) like Gecko");
                     client.DefaultRequestHeaders.Add("Accept-Encoding", "gzip, deflate");
                     // Host comes from OAuthHost, so it must match the host part of OAuthSvrUrl.
-                    client.DefaultRequestHeaders.Add("Host", _oAuthhost);
+                    client.DefaultRequestHeaders.Add("Host", _oAuthHost);
                     client.DefaultRequestHeaders.Add("Connection", "Keep-Alive");
                     client.DefaultRequestHeaders.ExpectContinue=false;
                     
@@ -196,8 +196,7 @@ namespace OAuth2Lib
 
                     CsrfToken = csrfToken;
 
-                    var sessionId = GetCookie(handler, targetUrl, "sessionid");
-                    CsrfSessionId = sessionId;
+                    CsrfSessionId = GetCookie(handler, targetUrl, "sessionid");
 
                     var clinfo = (ClientId, SecretId, csrfToken);
                     reqResult = await GetGrantCode(client,clinfo);
@@ -212,7 +211,7 @@ namespace OAuth2Lib
                 
             });
             
-            return (result.Item1, result.Item2);
+            return result;
         }
 
         private async Task<bool> OAuthRequest(HttpClient client, string clientId)
@@ -224,7 +223,6 @@ namespace OAuth2Lib
             oAuthRequest.Append(clientId);
             oAuthRequest.Append("&response_type=code&scope=read+write&state=");
             oAuthRequest.Append(_state);
-            oAuthRequest.Append("");
 
             var postResult = await client.GetAsync(oAuthRequest.ToString());
 
@@ -248,10 +246,8 @@ namespace OAuth2Lib
         private async Task<bool> GetCsrfToken(HttpClient client,HttpClientHandler handler,string clientId)
         {
             var targetUrl = new StringBuilder();
-            targetUrl.Clear();
             targetUrl.Append(_oAuthSvrUrl);
             targetUrl.Append("/tameike/accounts/login/");
-            targetUrl.Append("");
 
             var postResult = await client.GetAsync(targetUrl.ToString());
 
@@ -272,7 +268,6 @@ namespace OAuth2Lib
             targetUrl.Append(clientId);
             targetUrl.Append("%26response_type%3Dcode%26scope%3Dread%2Bwrite%26state%3D");
             targetUrl.Append(_state);
-            targetUrl.Append("");
             postResult = await client.GetAsync(targetUrl.ToString());
             if (!postResult.IsSuccessStatusCode)
             {
@@ -281,8 +276,7 @@ namespace OAuth2Lib
                 return false;
             }
 
-            var cookieUrl = _oAuthSvrUrl;
-            var csrfToken = GetCookie(handler, cookieUrl, "csrftoken");
+            var csrfToken = GetCookie(handler, _oAuthSvrUrl, "csrftoken");
             if (string.IsNullOrWhiteSpace(csrfToken))
             {
                 ErrorMessage = "Not Found CSRF Cookie!";
@@ -303,7 +297,6 @@ namespace OAuth2Lib
             authorizeStr.Append(clientId);
             authorizeStr.Append("%26response_type%3Dcode%26scope%3Dread%2Bwrite%26state%3D");
             authorizeStr.Append(_state);
-            authorizeStr.Append("");
             // Headers added to DefaultRequestHeaders here stay on the client for the confirm POST
             // as well.
             client.DefaultRequestHeaders.Add("Referer", authorizeStr.ToString());
@@ -330,7 +323,6 @@ namespace OAuth2Lib
             var targetUrl = new StringBuilder();
             targetUrl.Append(_oAuthSvrUrl);
             targetUrl.Append("/tameike/accounts/login/");
-            targetUrl.Append("");
             var postResult = await client.PostAsync(targetUrl.ToString(), content);
             if (!postResult.IsSuccessStatusCode)
             {
@@ -345,8 +337,8 @@ namespace OAuth2Lib
             // detected from the page text. It is then reported as 401 so GetAccessToken returns
             // UnAuthorized.
             var bodyText = await postResult.Content.ReadAsStringAsync();
-            var loginFailMSg = "your username and password didn't match";
-            if (bodyText.ToLower().IndexOf(loginFailMSg, StringComparison.CurrentCulture) != -1)
+            var loginFailMsg = "your username and password didn't match";
+            if (bodyText.ToLower().IndexOf(loginFailMsg, StringComparison.CurrentCulture) != -1)
             {
                 ErrorMessage = "Your username and password didn't match. Please try again.";
                 RecvStatusCode = HttpStatusCode.Unauthorized;
@@ -374,11 +366,10 @@ namespace OAuth2Lib
             client.DefaultRequestHeaders.Remove("Referer");
             
             var backUrl = $"{_oAuthSvrUrl}/oauth2/authorize/confirm";
-            client.DefaultRequestHeaders.Add("Referer", backUrl.ToString());
+            client.DefaultRequestHeaders.Add("Referer", backUrl);
             var targetUrl = new StringBuilder();
             targetUrl.Append(_oAuthSvrUrl);
             targetUrl.Append("/oauth2/authorize/confirm");
-            targetUrl.Append("");
 
             var redText = "";
             var acsTokenJson = "";
@@ -422,10 +413,10 @@ namespace OAuth2Lib
                         // Splitting the request line "GET /path?query HTTP/1.1" on spaces makes
                         // element 1 the request target. An empty request makes this index throw,
                         // which closes the connection, and the catch below returns false.
-                        var redSpritVal = redText.Split(new []{" "},StringSplitOptions.RemoveEmptyEntries);
-                        var spritVal = redSpritVal[1];
-                        var qPos = spritVal.IndexOf('?');
-                        var query = qPos >= 0 ? spritVal.Substring(qPos + 1) : "";
+                        var requestParts = redText.Split(new []{" "},StringSplitOptions.RemoveEmptyEntries);
+                        var requestTarget = requestParts[1];
+                        var qPos = requestTarget.IndexOf('?');
+                        var query = qPos >= 0 ? requestTarget.Substring(qPos + 1) : "";
                         var stateVal = query.Split('&')
                             .Where(p => p.StartsWith("state=", StringComparison.Ordinal))
                             .Select(p => p.Substring("state=".Length))
@@ -443,7 +434,6 @@ namespace OAuth2Lib
                             targetUrl.Clear();
                             targetUrl.Append(_oAuthSvrUrl);
                             targetUrl.Append("/oauth2/access_token");
-                            targetUrl.Append("");
                             var content2 = new List<KeyValuePair<string, string>>()
                             {
                                 new KeyValuePair<string, string>("grant_type", "authorization_code"),
@@ -484,9 +474,6 @@ namespace OAuth2Lib
                         }
                         server.Stop();
                     }
-
-                    return;
-
                 }).ContinueWith(r =>
                 {
                     _accessToken = "";
@@ -504,8 +491,7 @@ namespace OAuth2Lib
                             double dSec=Convert.ToDouble(expiresIn);
 
                             var expTs = DateTime.Now.AddSeconds(dSec);
-                            var tk = (_accessToken,expTs);
-                            _tokenReserveDict.Add( _cacheKey,tk);
+                            _tokenReserveDict.Add(_cacheKey, (_accessToken, expTs));
                         }
                     }
                 });
