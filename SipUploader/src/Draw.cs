@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 
 namespace SipUploader
 {
@@ -229,14 +228,14 @@ namespace SipUploader
                 y = (int)m_fncY.Map(lvl);
                 stf.Alignment = System.Drawing.StringAlignment.Far;
                 stf.LineAlignment = System.Drawing.StringAlignment.Center;
-                m_grp.DrawString(lvl.ToString(), f, System.Drawing.Brushes.Black, new System.Drawing.Rectangle((int)(x - 52), (int)(y - 10), 52, 24), stf);
+                m_grp.DrawString(lvl.ToString(), f, System.Drawing.Brushes.Black, new System.Drawing.Rectangle(x - 52, y - 10, 52, 24), stf);
                 lvl += lvlStep;
             }
             stf.Alignment = System.Drawing.StringAlignment.Center;
             stf.LineAlignment = System.Drawing.StringAlignment.Near;
             // The x used here is still the left axis position from the label loop, so the title
             // sits above the top of the vertical axis.
-            m_grp.DrawString("沈下量(m)", f2, System.Drawing.Brushes.Black, new System.Drawing.Rectangle((int)(x - 50), (int)m_fncY.Map(maxlvl) - 20, 100, 20), stf);
+            m_grp.DrawString("沈下量(m)", f2, System.Drawing.Brushes.Black, new System.Drawing.Rectangle(x - 50, (int)m_fncY.Map(maxlvl) - 20, 100, 20), stf);
             pen.Dispose();
             f.Dispose();
             f2.Dispose();
@@ -247,12 +246,12 @@ namespace SipUploader
         private void drawLevel(double galStep)
         {
             using (System.Drawing.Font f2 = new System.Drawing.Font("MS UI Gothic", 8)) {
-                using (System.Drawing.SolidBrush colNormal = new System.Drawing.SolidBrush(m_colorK)) {
-                    using (System.Drawing.SolidBrush colRinkai = new System.Drawing.SolidBrush(m_colorN)) {
-                        using (System.Drawing.Pen penNormal = new System.Drawing.Pen(m_colorK)) {
-                            using (System.Drawing.Pen penRinkai = new System.Drawing.Pen(m_colorN)) {
-                                using (System.Drawing.Pen penNormalInter = new System.Drawing.Pen(m_colorKinter)) {        //補間用
-                                    using (System.Drawing.Pen penRinkainter = new System.Drawing.Pen(m_colorNinter)) {        //補間用
+                using (System.Drawing.SolidBrush colK = new System.Drawing.SolidBrush(m_colorK)) {
+                    using (System.Drawing.SolidBrush colN = new System.Drawing.SolidBrush(m_colorN)) {
+                        using (System.Drawing.Pen penK = new System.Drawing.Pen(m_colorK)) {
+                            using (System.Drawing.Pen penN = new System.Drawing.Pen(m_colorN)) {
+                                using (System.Drawing.Pen penKInter = new System.Drawing.Pen(m_colorKinter)) {        //補間用
+                                    using (System.Drawing.Pen penNInter = new System.Drawing.Pen(m_colorNinter)) {        //補間用
 
                                         // Pass 0 draws the trench type from LevelK, and pass 1
                                         // draws the inland type from LevelN. The same pass index
@@ -267,7 +266,7 @@ namespace SipUploader
                                             float y0 = m_fncY.Map(0);
                                             bool isPrevInterpolation = false;
                                             bool isNowInterpolation = false;
-                                            for (int ii = 1; ii < data.Count(); ii++) {
+                                            for (int ii = 1; ii < data.Count; ii++) {
                                                 var val = data[ii];
                                                 X = m_fncX.Map(val.X);
                                                 isNowInterpolation = isInterpolationData(i, ii);
@@ -283,9 +282,9 @@ namespace SipUploader
                                                         if (i == 0) {
                                                             // A segment is drawn in the pale colour if either of
                                                             // its ends is interpolated.
-                                                            pen = isNowInterpolation || isPrevInterpolation ? penNormalInter : penNormal;
+                                                            pen = isNowInterpolation || isPrevInterpolation ? penKInter : penK;
                                                         } else {
-                                                            pen = isNowInterpolation || isPrevInterpolation ? penRinkainter : penRinkai;
+                                                            pen = isNowInterpolation || isPrevInterpolation ? penNInter : penN;
                                                         }
                                                         m_grp.DrawLine(pen, x0, y0, X, Y);
 
@@ -299,8 +298,8 @@ namespace SipUploader
                                                 isPrevInterpolation = isNowInterpolation;
                                             }
 
-                                            penNormal.DashStyle = System.Drawing.Drawing2D.DashStyle.Solid;
-                                            penRinkai.DashStyle = System.Drawing.Drawing2D.DashStyle.Solid;
+                                            penK.DashStyle = System.Drawing.Drawing2D.DashStyle.Solid;
+                                            penN.DashStyle = System.Drawing.Drawing2D.DashStyle.Solid;
 
                                             // Markers are drawn after all the lines, so they cover
                                             // the line ends. The white fill also hides the line
@@ -310,19 +309,18 @@ namespace SipUploader
                                                 if(val.Y != double.MinValue) {
                                                     X = m_fncX.Map(val.X);
                                                     Y = m_fncY.Map(val.Y);
-                                                    bool ret = isInterpolationData(i, ii);
-                                                    if (!ret) {
-                                                        m_grp.FillEllipse(i == 0 ? colNormal : colRinkai, X - 4, Y - 4, 8, 8);
+                                                    if (!isInterpolationData(i, ii)) {
+                                                        m_grp.FillEllipse(i == 0 ? colK : colN, X - 4, Y - 4, 8, 8);
                                                     }else {
                                                         m_grp.FillEllipse(System.Drawing.Brushes.White, X - 4, Y - 4, 8, 8);
-                                                        m_grp.DrawEllipse(i == 0 ? penNormal : penRinkai, X - 4, Y - 4, 8, 8);
+                                                        m_grp.DrawEllipse(i == 0 ? penK : penN, X - 4, Y - 4, 8, 8);
                                                     }
                                                 }
                                             }
                                             // The type label goes next to the last point with a
                                             // value. If no point has one, X and Y are left over
                                             // from the line loop.
-                                            m_grp.DrawString(i == 0 ? "海溝型" : "内陸型", f2, i == 0 ? colNormal : colRinkai, X + 4, Y - 4);
+                                            m_grp.DrawString(i == 0 ? "海溝型" : "内陸型", f2, i == 0 ? colK : colN, X + 4, Y - 4);
                                         }
                                     }
                                 }
